@@ -40,7 +40,7 @@ internal sealed class TelcellPaidLedger : ITelcellPaidLedger
         // duplicate. A different amount, or an unreadable entry, is refused.
         var recorded = await FindAsync(orderNumber, ct);
         return recorded is not null && recorded.AmountMinor == amountMinor
-            ? TelcellRecordOutcome.Duplicate
+            ? TelcellRecordOutcome.AlreadyRecorded
             : TelcellRecordOutcome.Refused;
     }
 
