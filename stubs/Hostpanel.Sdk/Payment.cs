@@ -43,7 +43,6 @@ public static class PluginMoney
     private static readonly Dictionary<string, int> Decimals = new(StringComparer.OrdinalIgnoreCase)
     {
         ["051"] = 2,
-        ["AMD"] = 2,
     };
 
     /// <summary>The amount as invariant decimal text with the currency's decimals, e.g. "1500.00".</summary>
