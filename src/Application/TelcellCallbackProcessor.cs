@@ -69,9 +69,12 @@ internal sealed class TelcellCallbackProcessor
         if (!TelcellAmount.TryParseMinor(sum, DramNumericCode, out var amountMinor))
             return TelcellCallbackResult.Reject("callback sum is not a valid amount");
 
-        // No registered entry, for example after ForgetAsync has run, skips the amount check. Only
-        // a registered order with a different amount is refused.
+        // No registered entry is taken only after ForgetAsync has run, when the paid ledger holds
+        // the order and judges the amount. An order this plugin never registered is refused, as is
+        // a registered order with a different amount.
         var order = await _orders.FindAsync(orderNumber, ct);
+        if (order is null && await _ledger.FindAsync(orderNumber, ct) is null)
+            return TelcellCallbackResult.Reject("callback order was not registered by this plugin");
         if (order is not null && order.AmountMinor != amountMinor)
             return TelcellCallbackResult.Reject("callback sum differs from the order");
 

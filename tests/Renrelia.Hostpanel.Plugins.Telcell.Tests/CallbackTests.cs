@@ -32,6 +32,15 @@ public class CallbackTests
         Assert.Equal("registered", (await gateway.GetStatusAsync(Order, default)).RawStatus);
     }
 
+    [Fact]
+    public async Task AResultForAnOrderNeverSent_IsRejected()
+    {
+        var gateway = Gateway();
+
+        Assert.Equal((200, "REJECTED"), await Post(gateway, Confirmation()));
+        Assert.Equal("unknown", (await gateway.GetStatusAsync(Order, default)).RawStatus);
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]

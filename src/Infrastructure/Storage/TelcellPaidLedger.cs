@@ -13,6 +13,8 @@ namespace Renrelia.Hostpanel.Plugins.Telcell.Infrastructure.Storage;
 /// </summary>
 internal sealed class TelcellPaidLedger : ITelcellPaidLedger
 {
+    private static readonly SemaphoreSlim PlainClaimLock = new(1, 1);
+
     private readonly IPluginStore _store;
 
     public TelcellPaidLedger(IPluginStore store)
@@ -51,9 +53,18 @@ internal sealed class TelcellPaidLedger : ITelcellPaidLedger
         if (_store is IPluginStoreAdvanced advanced)
             return await advanced.SetIfAbsentAsync(key, value, null, ct);
 
-        if (await _store.GetAsync(key, ct) is not null)
-            return false;
-        await _store.SetAsync(key, value, ct);
-        return true;
+        // A plain store has no set-if-absent, so the check and the set run one claim at a time.
+        await PlainClaimLock.WaitAsync(ct);
+        try
+        {
+            if (await _store.GetAsync(key, ct) is not null)
+                return false;
+            await _store.SetAsync(key, value, ct);
+            return true;
+        }
+        finally
+        {
+            PlainClaimLock.Release();
+        }
     }
 }
