@@ -11,9 +11,7 @@ namespace Renrelia.Hostpanel.Plugins.Telcell.Application;
 /// </summary>
 internal sealed class TelcellCallbackProcessor
 {
-    private const string DramNumericCode = "051";
-
-    private static readonly string[] AcceptedCurrencies = ["֏", "AMD"];
+    private static readonly string[] AcceptedCurrencies = [TelcellFormFields.DramSign, TelcellFormFields.DramIsoCode];
 
     private readonly ITelcellOrderBook _orders;
     private readonly ITelcellPaidLedger _ledger;
@@ -39,17 +37,17 @@ internal sealed class TelcellCallbackProcessor
         ArgumentNullException.ThrowIfNull(form);
 
         // A blank value counts as missing. Only info is optional.
-        if (Read(form, "buyer") is not { } buyer
-            || Read(form, "currency") is not { } currency
-            || Read(form, "sum") is not { } sum
-            || Read(form, "description") is not { } description
-            || Read(form, "valid_days") is not { } validDays
-            || Read(form, "issuer_id") is not { } issuerId
-            || Read(form, "checksum") is not { } receivedChecksum)
+        if (Read(form, TelcellFormFields.Buyer) is not { } buyer
+            || Read(form, TelcellFormFields.Currency) is not { } currency
+            || Read(form, TelcellFormFields.Sum) is not { } sum
+            || Read(form, TelcellFormFields.Description) is not { } description
+            || Read(form, TelcellFormFields.ValidDays) is not { } validDays
+            || Read(form, TelcellFormFields.IssuerId) is not { } issuerId
+            || Read(form, TelcellFormFields.Checksum) is not { } receivedChecksum)
         {
             return TelcellCallbackResult.Reject("callback is missing a required field");
         }
-        var info = Read(form, "info");
+        var info = Read(form, TelcellFormFields.Info);
 
         // The checksum covers the raw received strings, so it is checked before any field is
         // decoded or parsed.
@@ -66,7 +64,7 @@ internal sealed class TelcellCallbackProcessor
             return TelcellCallbackResult.Reject("callback order number is not valid base64 text");
 
         // The sum is parsed with the dram numeric code, which matches the currency check above.
-        if (!TelcellAmount.TryParseMinor(sum, DramNumericCode, out var amountMinor))
+        if (!TelcellAmount.TryParseMinor(sum, TelcellPaymentGateway.ArmenianDram, out var amountMinor))
             return TelcellCallbackResult.Reject("callback sum is not a valid amount");
 
         // No registered entry is taken only after ForgetAsync has run, when the paid ledger holds

@@ -13,8 +13,8 @@ public sealed record TelcellCallbackResult(
     string? OrderNumber = null)
 {
     internal static TelcellCallbackResult Accept(TelcellCallbackVerdict verdict, string? orderNumber = null) =>
-        new(verdict, "OK", OrderNumber: orderNumber);
+        new(verdict, TelcellFormFields.AcceptBody, OrderNumber: orderNumber);
 
     internal static TelcellCallbackResult Reject(string reason) =>
-        new(TelcellCallbackVerdict.Rejected, "REJECTED", Reason: reason);
+        new(TelcellCallbackVerdict.Rejected, TelcellFormFields.RejectBody, Reason: reason);
 }
