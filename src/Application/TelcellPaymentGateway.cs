@@ -190,7 +190,7 @@ public sealed class TelcellPaymentGateway : PaymentGatewayBase, IPaymentPlugin, 
     }
 
     /// <summary>
-    /// Asks the host to read this plugin's order into the client area again when the harness offers
+    /// Asks the host to read this plugin's order into the client area again when the host offers
     /// that. This message carries no signature, so the ask is no more than that.
     /// </summary>
     private async Task RequestOrderReadAsync(IPluginHostApi host, string orderNumber, CancellationToken ct)
@@ -205,7 +205,7 @@ public sealed class TelcellPaymentGateway : PaymentGatewayBase, IPaymentPlugin, 
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
-            // The payment outcome was recorded before this; a harness that cannot be asked now is
+            // The payment outcome was recorded before this; a host that cannot be asked now is
             // asked again when Telcell repeats the confirmation.
             _logger.LogWarning(
                 "Telcell order {OrderNumber} is recorded, but the host could not be asked to read it: {Error}.",

@@ -21,7 +21,7 @@ internal static class TelcellLanguageCodes
         TelcellLanguage.Armenian => ArmenianWire,
         TelcellLanguage.English => EnglishWire,
         TelcellLanguage.Russian => RussianWire,
-        _ => throw new ArgumentOutOfRangeException(nameof(language), language, "Not an Telcell language."),
+        _ => throw new ArgumentOutOfRangeException(nameof(language), language, "Not a Telcell language."),
     };
 
     /// <summary>
